@@ -1,0 +1,29 @@
+#!/bin/bash
+# Builds both web sites, then serves them under Mono (fastcgi-mono-server4) behind nginx
+# on http://127.0.0.1:$PORT until Ctrl-C.
+set -e
+cd "$(dirname "$0")"
+ROOT="$PWD"
+PORT="${PORT:-8080}"
+RUN="$ROOT/.run"
+SITES="$ROOT/001_LorbeRio/src"
+
+dotnet build "$SITES/LorbeRio/RichWebClientDemo.csproj" -nologo -v q
+dotnet build "$SITES/RWC2/RWC2.csproj" -nologo -v q
+
+mkdir -p "$RUN"
+rm -f "$RUN/fastcgi.sock"
+sed -e "s|@PORT@|$PORT|" -e "s|@SITES@|$SITES|" -e "s|@RUN@|$RUN|" nginx.conf > "$RUN/nginx.conf"
+
+umask 000
+fastcgi-mono-server4 --socket="unix:$RUN/fastcgi.sock" \
+	--applications="/LorbeRio:$SITES/LorbeRio/,/RWC2:$SITES/RWC2/" > "$RUN/fastcgi.log" 2>&1 &
+FASTCGI=$!
+nginx -p "$RUN" -c "$RUN/nginx.conf" &
+NGINX=$!
+trap 'kill $FASTCGI $NGINX 2>/dev/null; wait' EXIT
+trap 'exit 0' INT TERM
+
+echo "Serving http://127.0.0.1:$PORT/LorbeRio/RichWebClientDemo.aspx"
+echo "        http://127.0.0.1:$PORT/RWC2/Default.aspx"
+wait
