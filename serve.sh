@@ -8,8 +8,8 @@ PORT="${PORT:-8080}"
 RUN="$ROOT/.run"
 SITES="$ROOT/001_LorbeRio/src"
 
-dotnet build "$SITES/LorbeRio/RichWebClientDemo.csproj" -nologo -v q
-dotnet build "$SITES/RWC2/RWC2.csproj" -nologo -v q
+dotnet build "$SITES/LorbeRio/RichWebClientDemo.csproj" -nologo -v q -clp:ErrorsOnly
+dotnet build "$SITES/RWC2/RWC2.csproj" -nologo -v q -clp:ErrorsOnly
 
 mkdir -p "$RUN"
 rm -f "$RUN/fastcgi.sock"
