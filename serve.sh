@@ -15,9 +15,9 @@ mkdir -p "$RUN"
 rm -f "$RUN/fastcgi.sock"
 sed -e "s|@PORT@|$PORT|" -e "s|@SITES@|$SITES|" -e "s|@RUN@|$RUN|" nginx.conf > "$RUN/nginx.conf"
 
-umask 000
-fastcgi-mono-server4 --socket="unix:$RUN/fastcgi.sock" \
-	--applications="/LorbeRio:$SITES/LorbeRio/,/RWC2:$SITES/RWC2/" > "$RUN/fastcgi.log" 2>&1 &
+# The socket is open to all users: nginx's worker runs as nobody when started by root.
+(umask 000; exec fastcgi-mono-server4 --socket="unix:$RUN/fastcgi.sock" \
+	--applications="/LorbeRio:$SITES/LorbeRio/,/RWC2:$SITES/RWC2/") > "$RUN/fastcgi.log" 2>&1 &
 FASTCGI=$!
 nginx -p "$RUN" -c "$RUN/nginx.conf" &
 NGINX=$!
