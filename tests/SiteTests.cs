@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
@@ -55,6 +56,7 @@ namespace LorbeRio.Tests
 		static void AssertResult(string reply, string res, string status, string ok)
 		{
 			Assert.StartsWith("<ResultObject type=\"ResultObject\">", reply);
+			Assert.EndsWith("</ResultObject>", reply);
 			Assert.Contains(res, reply);
 			Assert.Contains("<Status type=\"string\">" + status + "</Status>", reply);
 			Assert.Contains("<OK type=\"bool\">" + ok + "</OK>", reply);
@@ -76,6 +78,13 @@ namespace LorbeRio.Tests
 				Assert.Contains("function " + type + "()\n{", page);
 			}
 			Assert.Matches(new Regex(@"var HashObject = null;//GetObj\(\);\n+try\n\{\nHashObject = GetObj\(\);\nAfterPageLoaded\(\);"), page);
+
+			// Other users, each with a session of its own, render the page at the same time.
+			string[] pages = await Task.WhenAll(Enumerable.Range(0, 20).Select(i => new HttpClient { BaseAddress = client.BaseAddress }.GetStringAsync(Demo)));
+			foreach (string other in pages)
+			{
+				Assert.Equal(3, Regex.Matches(DataField(other), "<index. type=\"Employee\">").Count);
+			}
 		}
 
 		[Fact]
@@ -101,6 +110,7 @@ namespace LorbeRio.Tests
 				"<Res type=\"string\">Server: Update OK</Res>", "Success", "True");
 			AssertResult(await Call("NoMethod", "<index0 type=\"string\">x</index0>"),
 				"<Res type=\"string\">Return a string </Res>", "Success", "True");
+			AssertResult(await Call("NoMethod", ""), "<Res type=\"string\">Return a string </Res>", "Success", "True");
 		}
 
 		[Fact]
@@ -110,6 +120,9 @@ namespace LorbeRio.Tests
 				"<ResultObject", "ss: Error :  wrong parameter type", "False");
 			AssertResult(await Call("GetNewEmpSource", "<index0 type=\"string\">x</index0>"),
 				"<ResultObject", "Error: wrong parameters number", "False");
+			AssertResult(await Call("ReadXX", ""), "<ResultObject", "Error: wrong parameters number", "False");
+			AssertResult(await Call("LoadEmployees", ""), "<ResultObject", "Error: method not found", "False");
+			AssertResult(await Call("NoSuchMethod", ""), "<ResultObject", "Error: method not found", "False");
 		}
 
 		[Fact]
@@ -127,12 +140,13 @@ namespace LorbeRio.Tests
 			page = await Post("__VIEWSTATE", Field(page, "__VIEWSTATE"), "SerializeField_PostBack",
 				"<Hashtable type=\"Hashtable\"><PostBackObject type=\"Hashtable\"><MyEmployeesArr type=\"ArrayList\">"
 				+ "<index0 type=\"Employee\"><Name type=\"string\">Zed</Name><Age type=\"number\">41</Age><Married type=\"bool\">False</Married>"
-				+ "<Date type=\"date\">2001-02-03</Date><Address type=\"EmployeeAddress\"><City type=\"string\">Oslo</City></Address></index0>"
+				+ "<somelong type=\"number\">5000000000</somelong><Date type=\"date\">2001-02-03</Date><Address type=\"EmployeeAddress\"><City type=\"string\">Oslo</City></Address></index0>"
 				+ "</MyEmployeesArr></PostBackObject></Hashtable>");
 			string data = DataField(page);
 			Assert.Contains("<index0 type=\"Employee\"><Name type=\"string\">Zed</Name>", data);
 			Assert.Contains("<Age type=\"number\">41</Age>", data);
 			Assert.Contains("<Married type=\"bool\">False</Married>", data);
+			Assert.Contains("<somelong type=\"number\">5000000000</somelong>", data);
 			Assert.Matches("<Date type=\"date\">[^<]*2001", data);
 			Assert.Contains("<City type=\"string\">Oslo</City>", data);
 			Assert.DoesNotContain("Alex", data);
