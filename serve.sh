@@ -6,18 +6,17 @@ cd "$(dirname "$0")"
 ROOT="$PWD"
 PORT="${PORT:-8080}"
 RUN="$ROOT/.run"
-SITES="$ROOT/001_LorbeRio/src"
 
-dotnet build "$SITES/LorbeRio/RichWebClientDemo.csproj" -nologo -v q -clp:ErrorsOnly
-dotnet build "$SITES/RWC2/RWC2.csproj" -nologo -v q -clp:ErrorsOnly
+dotnet build RichWebClientDemo/RichWebClientDemo.csproj -nologo -v q -clp:ErrorsOnly
+dotnet build RWC2/RWC2.csproj -nologo -v q -clp:ErrorsOnly
 
 mkdir -p "$RUN"
 rm -f "$RUN/fastcgi.sock"
-sed -e "s|@PORT@|$PORT|" -e "s|@SITES@|$SITES|" -e "s|@RUN@|$RUN|" nginx.conf > "$RUN/nginx.conf"
+sed -e "s|@PORT@|$PORT|" -e "s|@RUN@|$RUN|" nginx.conf > "$RUN/nginx.conf"
 
 # The socket is open to all users: nginx's worker runs as nobody when started by root.
 (umask 000; exec fastcgi-mono-server4 --socket="unix:$RUN/fastcgi.sock" \
-	--applications="/LorbeRio:$SITES/LorbeRio/,/RWC2:$SITES/RWC2/") > "$RUN/fastcgi.log" 2>&1 &
+	--applications="/LorbeRio:$ROOT/RichWebClientDemo/,/RWC2:$ROOT/RWC2/") > "$RUN/fastcgi.log" 2>&1 &
 FASTCGI=$!
 nginx -p "$RUN" -c "$RUN/nginx.conf" &
 NGINX=$!
